@@ -37,8 +37,8 @@ namespace SocialImages
             // Works on the caller's bitmap directly; the returned object is the input.
             Bitmap result = input;
 
-            // lock the bitmap bits for r/w
-            BitmapData bmpData = result.LockBits(new Rectangle(0, 0, result.Width, result.Height), ImageLockMode.ReadWrite, result.PixelFormat);
+            // lock the bitmap bits for r/w as 24-bit, which GDI+ converts to and back from the bitmap's own format
+            BitmapData bmpData = result.LockBits(new Rectangle(0, 0, result.Width, result.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 
             try
             {
@@ -56,7 +56,7 @@ namespace SocialImages
                             // set the same value for R,G,B
                             *pPixel = *(pPixel + 1) = *(pPixel + 2) = gsValue;
 
-                            // Steps 3 bytes per pixel, which matches only 24-bit pixel formats.
+                            // Steps 3 bytes per pixel, matching the 24-bit format the bits are locked in.
                             pPixel += 3; // move to the next pixel triplet
                         }
 

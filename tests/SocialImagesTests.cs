@@ -22,6 +22,7 @@ namespace SocialImages.Tests
 
         [Theory]
         [InlineData(PixelFormat.Format24bppRgb)]
+        [InlineData(PixelFormat.Format32bppArgb)]
         public void GrayscaleSafeAndUnsafeGiveOpaqueGray(PixelFormat format)
         {
             foreach (Func<Bitmap, Bitmap> toGray in new Func<Bitmap, Bitmap>[] { BitmapTasks.ToGrayscaleSafe, BitmapTasks.ToGrayscaleUnsafe })
