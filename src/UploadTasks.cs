@@ -61,7 +61,6 @@ namespace SocialImages
                     String entryFileName = zipEntry.Name;
 
                     byte[] buffer = new byte[4096];
-                    Stream zipStream = file.GetInputStream(zipEntry);
 
                     // Manipulate the output filename here as desired.
                     String fullZipToPath = Path.Combine(output.FullName, entryFileName);
@@ -83,6 +82,7 @@ namespace SocialImages
                     }
 
                     // Existing files with the same name are overwritten.
+                    using (Stream zipStream = file.GetInputStream(zipEntry))
                     using (FileStream streamWriter = File.Create(fullZipToPath))
                     {
                         StreamUtils.Copy(zipStream, streamWriter, buffer);
