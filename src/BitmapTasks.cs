@@ -44,7 +44,7 @@ namespace SocialImages
             {
                 unsafe
                 {   // get the pointer to the start of bitmap data
-                    byte* pPixel = (byte*)(void*)bmpData.Scan0;
+                    byte* pPixel = (byte*)bmpData.Scan0;
 
                     for (int y = 0; y < bmpData.Height; y++)
                     {
